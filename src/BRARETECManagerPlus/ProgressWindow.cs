@@ -1,0 +1,16 @@
+namespace Garlatix.BRARETECManagerPlus
+{
+    /// <summary>
+    /// ProgressWindow.xaml гБЃзЫЄдЇТдљЬзФ®гГ≠гВЄгГГгВѓ
+    /// </summary>
+    public partial class ProgressWindow : OverlayWindow
+    {
+        /// <summary>
+        /// Shown by EditAccountWindow, covering it while a login is checked.
+        /// </summary>
+        public ProgressWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
