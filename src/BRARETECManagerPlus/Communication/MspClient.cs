@@ -24,7 +24,7 @@ namespace Garlatix.BRARETECManagerPlus.Communication
 
 		public MspClient()
 		{
-			_client = new UdpClient();
+			_client = new UdpClient() { EnableBroadcast = true };
 		}
 
 

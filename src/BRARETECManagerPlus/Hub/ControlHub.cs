@@ -44,7 +44,7 @@ namespace Garlatix.BRARETECManagerPlus.Hub
 				OnDevicesUpdated?.Invoke(this, new System.EventArgs());
 			};
 			
-			return proxy.On(onCompGetAction, "OnCompleteAllDeviceUpdateRequest");
+			return proxy.On("OnCompleteAllDeviceUpdateRequest", onCompGetAction);
 		}
 
 		public void AllDeviceUpdate()
