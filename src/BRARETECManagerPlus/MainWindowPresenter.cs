@@ -32,6 +32,8 @@ namespace Garlatix.BRARETECManagerPlus
             _model = new MainWindowModel()
             {
                 ErrorContentVisibility = Visibility.Collapsed,
+                ErrorTitleText = Resources.Error_Server_Title,
+                ErrorContentText = Resources.Error_Server_Content,
                 MenuButtonVisibility = Visibility.Collapsed,
                 CloseCommand = new RelayCommand(o => _window.Hide()),
                 MenuCommand = new RelayCommand(OnMenuClick),
@@ -140,8 +142,6 @@ namespace Garlatix.BRARETECManagerPlus
             var menu = await new WebApiClient().GetMenuAsync(login);
             _model.WebVisibility = menu != null ? Visibility.Visible : Visibility.Collapsed;
             _model.ErrorContentVisibility = menu != null ? Visibility.Collapsed : Visibility.Visible;
-            _model.ErrorTitleText = Resources.Error_Server_Title;
-            _model.ErrorContentText = Resources.Error_Server_Content;
 
             // The account list stays in the menu when the server does not answer, so that another
             // account can be chosen.
