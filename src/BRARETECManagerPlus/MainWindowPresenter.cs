@@ -23,6 +23,11 @@ namespace Garlatix.BRARETECManagerPlus
         /// </summary>
         private readonly MenuItemViewModel _managerListItem;
 
+        /// <summary>
+        /// The login whose pages are shown: the menu's entries and the page's reloads go to its server.
+        /// </summary>
+        private LoginData _login;
+
         private EditAccountWindowPresenter _editWindow;
         private ManagerListWindowPresenter _managerList;
 
@@ -39,7 +44,7 @@ namespace Garlatix.BRARETECManagerPlus
                 MenuCommand = new RelayCommand(OnMenuClick),
                 MenuSelected = new RelayCommand(OnMenuSelected),
             };
-            _scriptManager = new ScriptManager(url => _model.WebAddress = url);
+            _scriptManager = new ScriptManager(Navigate);
             _model.ScriptManager = _scriptManager;
         }
 
@@ -77,6 +82,8 @@ namespace Garlatix.BRARETECManagerPlus
             _editWindow = null;
             if (login != null)
             {
+                LoginDataManager.Instance.LatestLogin = login;
+                LoginDataManager.Instance.Save();
                 Load(login, null);
             }
         }
@@ -137,6 +144,7 @@ namespace Garlatix.BRARETECManagerPlus
         /// </summary>
         private async void Load(LoginData login, string url)
         {
+            _login = login;
             _model.WebAddress = login.CreateAutoLoginUrl(url);
 
             var menu = await new WebApiClient().GetMenuAsync(login);
@@ -171,10 +179,20 @@ namespace Garlatix.BRARETECManagerPlus
                 _managerList.Show(_window, GetContentRect());
                 return;
             }
-            var login = LoginDataManager.Instance.LatestLogin;
-            if (arg is MenuItemViewModel item && login != null)
+            if (arg is MenuItemViewModel item)
             {
-                _model.WebAddress = login.CreateAutoLoginUrl(item.Url);
+                Navigate(item.Url);
+            }
+        }
+
+        /// <summary>
+        /// Goes to the return url on the shown login's server.
+        /// </summary>
+        private void Navigate(string url)
+        {
+            if (_login != null)
+            {
+                _model.WebAddress = _login.CreateAutoLoginUrl(url);
             }
         }
 

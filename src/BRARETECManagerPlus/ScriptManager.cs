@@ -21,7 +21,7 @@ namespace Garlatix.BRARETECManagerPlus
 		private object _onCompleteAllDeviceUpdateRequest;
 
 		/// <summary>
-		/// navigate takes the main window to an address.
+		/// navigate takes the main window to a return URL on the shown login's server.
 		/// </summary>
 		public ScriptManager(Action<string> navigate)
 		{
@@ -62,10 +62,7 @@ namespace Garlatix.BRARETECManagerPlus
 
 		public void LocationReload(string url)
 		{
-			var login = LoginDataManager.Instance.LatestLogin;
-			if (login != null) {
-				_navigate(login.CreateAutoLoginUrl(url));
-			}
+			_navigate(url);
 		}
 
 		/// <summary>

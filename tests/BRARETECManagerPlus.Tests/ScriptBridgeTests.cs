@@ -34,7 +34,6 @@ namespace Garlatix.BRARETECManagerPlus.Tests
         public ScriptBridgeTests(StandInFixture standIn)
         {
             _standIn = standIn;
-            LoginDataManager.Instance.LoginDataList.Clear();
         }
 
         [Fact]
@@ -73,22 +72,6 @@ namespace Garlatix.BRARETECManagerPlus.Tests
 
                 disconnected.AssertCalled("the page was not told");
             }
-        }
-
-        [Fact]
-        public void LocationReload_GoesToTheLatestLoginsPage()
-        {
-            string address = null;
-            var login = _standIn.Login();
-            LoginDataManager.Instance.Add(login);
-            LoginDataManager.Instance.LatestLogin = login;
-
-            using (var bridge = new ScriptManager(url => address = url))
-            {
-                bridge.LocationReload("/Devices");
-            }
-
-            Assert.Equal(login.CreateAutoLoginUrl("/Devices"), address);
         }
 
         [Fact]
