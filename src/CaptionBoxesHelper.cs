@@ -120,6 +120,8 @@ namespace Garlatix
 
             uint newWindowFlags = updateFlags(handleWindow, cb, flagsOnlyWindow);
             _ = SetWindowLong(handleWindow, GWL_STYLE, newWindowFlags);
+            // The caption buttons are redrawn with the new style.
+            SetWindowPos(handleWindow, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOZORDER | SWP_FRAMECHANGED);
         }
 
         /// <summary>
@@ -135,6 +137,14 @@ namespace Garlatix
             uint flags_ex = GetWindowLong(handleWindow, GWL_EXSTYLE);
 
             uint newFlags = updateFlagsEx(controlBoxes, flags_ex);
+
+            // The dialog frame alone leaves an assigned icon showing, so the big (1) and small (0)
+            // icons are cleared too.
+            if (!controlBoxes.HasFlag(ControlBoxes.Icon))
+            {
+                SendMessage(handleWindow, WM_SETICON, new IntPtr(1), IntPtr.Zero);
+                SendMessage(handleWindow, WM_SETICON, IntPtr.Zero, IntPtr.Zero);
+            }
 
             if (flags_ex != newFlags)
             {

@@ -212,7 +212,7 @@ namespace Garlatix
                         if (((Key.D0 <= e.Key) && (e.Key <= Key.D9)) ||
                             ((Key.NumPad0 <= e.Key) && (e.Key <= Key.NumPad9)) ||
                             ((text.Length == 0) && ((Key.OemMinus == e.Key) || (Key.Subtract == e.Key)))
-                            || (!text.Contains(".") && (text.Length > 0) && ((Key.OemPeriod == e.Key) || (Key.Subtract == e.Key)))
+                            || (!text.Contains(".") && (text.Length > 0) && ((Key.OemPeriod == e.Key) || (Key.Decimal == e.Key)))
                             )
                         {
                             e.Handled = false;
@@ -271,7 +271,7 @@ namespace Garlatix
                         ((Keyboard.Modifiers == ModifierKeys.None) && ((Key.D0 <= e.Key) && (e.Key <= Key.D9))) ||
                         ((Keyboard.Modifiers == ModifierKeys.None) && ((Key.NumPad0 <= e.Key) && (e.Key <= Key.NumPad9))) ||
                         (((Keyboard.Modifiers == ModifierKeys.None) || (Keyboard.Modifiers == ModifierKeys.Shift)) && ((Key.A <= e.Key) && (e.Key <= Key.F))) ||
-                        ((Key.Oem1 == e.Key) && ((e.DeadCharProcessedKey == Key.LeftShift) || (e.DeadCharProcessedKey == Key.RightShift)))
+                        ((Key.Oem1 == e.Key) && (Keyboard.Modifiers == ModifierKeys.Shift))
                         )
                     {
                         e.Handled = false;
@@ -300,7 +300,8 @@ namespace Garlatix
             TextBoxInputType type = GetInputType(dependencyobject);
             // The pasted data is read as a string, and each type's pattern must match the whole of
             // it, anchored at both ends.
-            string text = e.DataObject.GetData(typeof(string)) as string;
+            // Data without text reads as empty, which no pattern matches, so the paste is dropped.
+            string text = e.DataObject.GetData(typeof(string)) as string ?? string.Empty;
             switch (type)
             {
                 case TextBoxInputType.NonNegative:
@@ -328,13 +329,13 @@ namespace Garlatix
                     }
                     break;
                 case TextBoxInputType.NumericCsv:
-                    if (!Regex.IsMatch(text, @"^-?([0-9]+[\.]?[0-9]*,)*([0-9]+[\.]?[0-9]*)$"))
+                    if (!Regex.IsMatch(text, @"^(-?[0-9]+[\.]?[0-9]*,)*(-?[0-9]+[\.]?[0-9]*)$"))
                     {
                         text = null;
                     }
                     break;
                 case TextBoxInputType.HexCsv:
-                    if (!Regex.IsMatch(text, @"^(([0-9a-fA-F]+),)?([0-9a-fA-F]+)$"))
+                    if (!Regex.IsMatch(text, @"^(([0-9a-fA-F]+),)*([0-9a-fA-F]+)$"))
                     {
                         text = null;
                     }

@@ -193,7 +193,11 @@ namespace Garlatix.BRARETECManagerPlus
 
         private void OnSearchReceived(Communication.MspSearchData data)
         {
-            _foundList.Add(data);
+            // Replies arrive on the client's receive thread, so the list is locked.
+            lock (_foundList)
+            {
+                _foundList.Add(data);
+            }
         }
 
 		/// <summary>
@@ -233,12 +237,19 @@ namespace Garlatix.BRARETECManagerPlus
                 for (int i = 0; i < SEARCH_TIMEOUT_MSEC; i += SEARCH_INTERVAL_MSEC)
                 {
                     // Cleared before each request so only answers to this round are matched.
-                    _foundList.Clear();
+                    lock (_foundList)
+                    {
+                        _foundList.Clear();
+                    }
                     _controller.RequestSearch(new List<string>() { loginData.IPAddress });
                     Task.Delay(SEARCH_INTERVAL_MSEC).Wait();
 
                     Communication.MspSearchData found = null;
-                    if ((found = _foundList.FirstOrDefault(data => data.IPAddress == loginData.IPAddress)) != null)
+                    lock (_foundList)
+                    {
+                        found = _foundList.FirstOrDefault(data => data.IPAddress == loginData.IPAddress);
+                    }
+                    if (found != null)
                     {
                         loginData.HostName = found.Name;
                         return true;
@@ -270,7 +281,8 @@ namespace Garlatix.BRARETECManagerPlus
             }
             #endregion `Validate'
 
-            if (_baseData != null)
+            // In register mode a login passed in is registered anew, through the checks below.
+            if (_baseData != null && !_model.UseRegister)
             {
                 // An edit that changed nothing reports null and saves nothing.
                 if (_baseData.DisplayName == _model.DisplayName &&
@@ -300,7 +312,7 @@ namespace Garlatix.BRARETECManagerPlus
 
             else
             {
-                loginData = new LoginData(_model.DisplayName, _model.IPAddress, _model.PortNumber, _model.UserId, _model.Password);
+                loginData = new LoginData(_model.DisplayName, _model.IPAddress, _model.PortNumber, _model.UserId, _model.Password) { UseSsl = _baseData?.UseSsl ?? false };
                 // A new login in register mode is saved only after the server answers a search and
                 // accepts the credentials.
                 if (_model.UseRegister)
@@ -312,7 +324,7 @@ namespace Garlatix.BRARETECManagerPlus
                     // goes through the dispatcher.
                     SearchManagerAsync(loginData).ContinueWith((searchTask) =>
                     {
-                        bool result = searchTask.Result;
+                        bool result = !searchTask.IsFaulted && searchTask.Result;
                         DebugLog.Output("Register :: Search Result : {0}",result);
 
                         if (result == false)
@@ -474,7 +486,7 @@ namespace Garlatix.BRARETECManagerPlus
                 _model.UserId = loginData.UserId;
                 _model.Password = loginData.Password;
 
-                // A non-null _baseData marks this as an edit for RegistData.
+                // A non-null _baseData marks this as an edit for RegistData, outside register mode.
                 _baseData = loginData;
             }
 

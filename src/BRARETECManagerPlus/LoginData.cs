@@ -143,7 +143,8 @@ namespace Garlatix.BRARETECManagerPlus
 
         public override int GetHashCode()
         {
-            return IPAddress.GetHashCode() + PortNumber.GetHashCode() + UserId.GetHashCode() + Password.GetHashCode();
+            // Only the address and port, which Equals compares, so logins equal by them hash alike.
+            return IPAddress.GetHashCode() + PortNumber.GetHashCode();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
 using System.Xml;
 using Microsoft.Win32;
 
@@ -117,9 +118,9 @@ namespace Garlatix.BRARETECManagerPlus
                         var serializer = new DataContractSerializer(typeof(StoreLoginData));
                         serializer.WriteObject(stream, _storeLoginData);
 
-                        // The whole store is written as one XML byte blob that replaces the
-                        // previous value.
-                        appKey.SetValue(REGISTRY_KEY, stream.ToArray(), RegistryValueKind.Binary);
+                        // The whole store is written as one XML byte blob, encrypted for the
+                        // current user, that replaces the previous value.
+                        appKey.SetValue(REGISTRY_KEY, ProtectedData.Protect(stream.ToArray(), null, DataProtectionScope.CurrentUser), RegistryValueKind.Binary);
                     }
                 }
             }
@@ -141,6 +142,14 @@ namespace Garlatix.BRARETECManagerPlus
                             var bytes = value as byte[];
                             if (bytes != null)
                             {
+                                try
+                                {
+                                    bytes = ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser);
+                                }
+                                catch (CryptographicException)
+                                {
+                                    // A value saved before encryption is plain XML and is read as it is.
+                                }
                                 using (var stream = new MemoryStream(bytes))
                                 {
                                     try

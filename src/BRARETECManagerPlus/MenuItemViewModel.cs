@@ -29,6 +29,8 @@ namespace Garlatix.BRARETECManagerPlus
                 {
                     var image = new BitmapImage();
                     image.BeginInit();
+                    // Decoded at EndInit, because the stream is closed at the end of this block.
+                    image.CacheOption = BitmapCacheOption.OnLoad;
                     image.StreamSource = stream;
                     image.EndInit();
                     // Freezing makes the image read-only and usable from other threads.

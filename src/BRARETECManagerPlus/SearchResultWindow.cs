@@ -55,6 +55,12 @@ namespace Garlatix.BRARETECManagerPlus
             DataContext = this;
             _controller = new MspClient();
             _controller.OnSearchReceived += OnSearchReceived;
+            // The search client goes with the window.
+            Closed += (s, e) =>
+            {
+                _controller.OnSearchReceived -= OnSearchReceived;
+                _controller.Dispose();
+            };
 
             _collection = new ObservableCollection<SearchedListItem>();
         }

@@ -31,6 +31,8 @@ namespace Garlatix.BRARETECManagerPlus
             {
                 _marginFromWindow = new Point(Left - Owner.Left, Top - Owner.Top);
                 Owner.LocationChanged += this.OnOwnerLocationChanged;
+                // Unhooked on close so the owner no longer moves a closed window.
+                this.Closed += (s, e) => Owner.LocationChanged -= this.OnOwnerLocationChanged;
             }
         }
         /// <summary>

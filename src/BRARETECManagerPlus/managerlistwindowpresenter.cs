@@ -101,7 +101,11 @@ namespace Garlatix.BRARETECManagerPlus
 
         private void OnSearchReceived(MspSearchData data)
         {
-            _foundList.Add(data);
+            // Replies arrive on the client's receive thread, so the list is locked.
+            lock (_foundList)
+            {
+                _foundList.Add(data);
+            }
         }
 
         /// <summary>
@@ -187,12 +191,19 @@ namespace Garlatix.BRARETECManagerPlus
             {
                 for (int interval = 0; interval < ManagerListWindowPresenter.SEARCH_TIMEOUT_MSEC; interval += SEARCH_INTERVAL_MSEC)
                 {
-                    _foundList.Clear();
+                    lock (_foundList)
+                    {
+                        _foundList.Clear();
+                    }
                     _controller.RequestSearch(new List<string>() { loginData.IPAddress });
                     Task.Delay(ManagerListWindowPresenter.SEARCH_INTERVAL_MSEC).Wait();
 
                     MspSearchData data;
-                    if ((data = _foundList.FirstOrDefault(item => item.IPAddress == loginData.IPAddress)) != null)
+                    lock (_foundList)
+                    {
+                        data = _foundList.FirstOrDefault(item => item.IPAddress == loginData.IPAddress);
+                    }
+                    if (data != null)
                     {
                         loginData.HostName = data.Name;
                         return true;
@@ -212,7 +223,7 @@ namespace Garlatix.BRARETECManagerPlus
 
             this.SearchManagerAsync(loginData).ContinueWith((searchTask) =>
             {
-                if (!searchTask.Result)
+                if (searchTask.IsFaulted || !searchTask.Result)
                 {
                     _window.Dispatcher.Invoke(() =>
                     {

@@ -1,10 +1,16 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Text;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Garlatix.BRARETECManagerPlus.Tests
 {
     public class LoginTests
     {
+        private const string RegistryPath = @"Software\garlatix\BRARETEC Manager Plus";
+
         public LoginTests()
         {
             LoginDataManager.Instance.LoginDataList.Clear();
@@ -63,12 +69,16 @@ namespace Garlatix.BRARETECManagerPlus.Tests
         public void Save_WritesWhatAFreshLoadReadsBack_WithoutTheToken()
         {
             var manager = LoginDataManager.Instance;
-            var login = new LoginData("Office", "127.0.0.1", "8080", "a@example.com", "password") { UseSsl = true, Token = "token" };
+            var login = new LoginData("Office", "127.0.0.1", "8080", "a@example.com", "Secret-1") { UseSsl = true, Token = "token" };
             manager.Add(login);
             manager.Add(new LoginData("Home", "127.0.0.1", "8081", "b@example.com", "password"));
             manager.LatestLogin = login;
             manager.Save();
 
+            using (var key = Registry.CurrentUser.OpenSubKey(RegistryPath))
+            {
+                Assert.DoesNotContain("Secret-1", Encoding.UTF8.GetString((byte[])key.GetValue("LoginData")));
+            }
             var loaded = (LoginDataManager)Activator.CreateInstance(typeof(LoginDataManager), true);
 
             Assert.Equal(new[] { "Office", "Home" }, loaded.LoginDataList.ConvertAll(l => l.DisplayName));
@@ -76,9 +86,26 @@ namespace Garlatix.BRARETECManagerPlus.Tests
             Assert.Equal(login.Id, latest.Id);
             Assert.Equal("8080", latest.PortNumber);
             Assert.Equal("a@example.com", latest.UserId);
-            Assert.Equal("password", latest.Password);
+            Assert.Equal("Secret-1", latest.Password);
             Assert.True(latest.UseSsl);
             Assert.Null(latest.Token);
+        }
+
+        [Fact]
+        public void Load_ReadsAStoreSavedUnencrypted()
+        {
+            var store = new LoginDataManager.StoreLoginData();
+            store.LoginDataList.Add(new LoginData("Office", "127.0.0.1", "8080", "a@example.com", "password"));
+            using (var stream = new MemoryStream())
+            using (var key = Registry.CurrentUser.CreateSubKey(RegistryPath))
+            {
+                new DataContractSerializer(typeof(LoginDataManager.StoreLoginData)).WriteObject(stream, store);
+                key.SetValue("LoginData", stream.ToArray(), RegistryValueKind.Binary);
+            }
+
+            var loaded = (LoginDataManager)Activator.CreateInstance(typeof(LoginDataManager), true);
+
+            Assert.Equal("password", Assert.Single(loaded.LoginDataList).Password);
         }
     }
 }

@@ -75,6 +75,18 @@ namespace Garlatix.BRARETECManagerPlus.Tests
         }
 
         [Fact]
+        public void ThePage_IsNotToldOfAConnection_WhenNoServerAnswers()
+        {
+            using (var bridge = new ScriptManager(url => { }))
+            {
+                var connected = new PageCallback();
+                bridge.ConnectControlHub(string.Format("http://127.0.0.1:{0}/", StandInFixture.FreePort()), connected);
+
+                Assert.False(connected.Called.Wait(TimeSpan.FromSeconds(5)), "told of a connection that failed");
+            }
+        }
+
+        [Fact]
         public void CreateControlHub_WithoutAnAddress_GivesNull()
         {
             Assert.Null(ControlHub.CreateControlHub("", null));

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using System.Threading;
 using Garlatix.BRARETECManagerPlus.Communication;
@@ -53,10 +56,43 @@ namespace Garlatix.BRARETECManagerPlus.Tests
         [Fact]
         public void EventReceiver_NotifiesTheLatestLoginsEvents()
         {
-            var login = _standIn.Login();
+            _standIn.QueueEvent("Update finished", "/Devices");
+
+            Assert.Equal("Update finished", FirstNotification(_standIn.Login(), 15000).Message);
+        }
+
+        [Fact]
+        public void EventReceiver_PollsAgain_AfterAnAnswerThatIsNotJson()
+        {
+            var port = StandInFixture.FreePort();
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+                server.Start();
+                var answers = new Queue<string>(new[] { "<html>Busy</html>", "[{\"Message\":\"Back\",\"Url\":\"/\"}]" });
+                Task.Run(() =>
+                {
+                    while (answers.Count > 0)
+                    {
+                        var context = server.GetContext();
+                        var body = Encoding.UTF8.GetBytes(answers.Dequeue());
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                });
+                var login = new LoginData("Busy", "127.0.0.1", port.ToString(), StandInFixture.UserId, StandInFixture.Password);
+
+                Assert.Equal("Back", FirstNotification(login, 25000).Message);
+            }
+        }
+
+        /// <summary>
+        /// Makes the login the latest and runs the receiver until its first notification.
+        /// </summary>
+        private static NotificationInfo FirstNotification(LoginData login, int timeoutMsec)
+        {
             LoginDataManager.Instance.Add(login);
             LoginDataManager.Instance.LatestLogin = login;
-            _standIn.QueueEvent("Update finished", "/Devices");
 
             var notified = new ManualResetEventSlim();
             NotificationInfo received = null;
@@ -68,8 +104,8 @@ namespace Garlatix.BRARETECManagerPlus.Tests
             try
             {
                 EventReceiver.Instance.Start();
-                Assert.True(notified.Wait(15000), "no notification");
-                Assert.Equal("Update finished", received.Message);
+                Assert.True(notified.Wait(timeoutMsec), "no notification");
+                return received;
             }
             finally
             {

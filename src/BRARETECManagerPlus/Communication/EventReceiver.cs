@@ -64,13 +64,16 @@ namespace Garlatix.BRARETECManagerPlus.Communication
 			}
 
 			// The timer is stopped while a request is pending so polls never overlap; it restarts
-			// only after the result is handled.
+			// after the result is handled, also when the request failed, unless disposed meanwhile.
 			_timer.Stop();
 
 			var client = new WebApiClient();
 			client.GetNotificationAsync(loginData).ContinueWith(task => {
-				NotifyEvent(task.Result);
-				_timer.Start();
+				try {
+					NotifyEvent(task.Result);
+				} finally {
+					_timer?.Start();
+				}
 			});
 
 		}

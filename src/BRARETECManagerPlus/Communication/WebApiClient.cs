@@ -63,7 +63,7 @@ namespace Garlatix.BRARETECManagerPlus.Communication
 				return null;
 			}
 
-			var url = string.Format("{0}/api/Menu?userId={1}", loginData.CreateDefaultUrl(), loginData.UserId);
+			var url = string.Format("{0}/api/Menu?userId={1}", loginData.CreateDefaultUrl(), Uri.EscapeDataString(loginData.UserId ?? string.Empty));
 			var json = await GetAsync(url);
 			if (string.IsNullOrEmpty(json)) {
 				return null;
@@ -78,7 +78,7 @@ namespace Garlatix.BRARETECManagerPlus.Communication
 		public async Task<List<NotificationInfo>> GetNotificationAsync(LoginData loginData)
 		{
 			var host = System.Environment.MachineName;
-			var url = string.Format("{0}/api/Events?userId={1}&host={2}", loginData.CreateDefaultUrl(), loginData.UserId, host);
+			var url = string.Format("{0}/api/Events?userId={1}&host={2}", loginData.CreateDefaultUrl(), Uri.EscapeDataString(loginData.UserId ?? string.Empty), host);
 			var json = await GetAsync(url);
 			// Treats a literal JSON "null" body as no notifications.
 			if (string.IsNullOrEmpty(json) || json == "null") {

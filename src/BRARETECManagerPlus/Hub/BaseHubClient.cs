@@ -60,9 +60,14 @@ namespace Garlatix.BRARETECManagerPlus.Hub
 				_connection = connection;
 				_proxy = proxy;
 
-				// Start runs asynchronously; onConnected is invoked when the start task finishes,
-				// whether it succeeded or faulted.
+				// Start runs asynchronously; onConnected is invoked when the start task succeeds.
+				// A failed start is logged and the connection is cleared.
 				_connection.Start().ContinueWith(task => {
+					if (task.IsFaulted) {
+						DebugLog.Output("Connect to {0} failed : {1}", _url, task.Exception.GetBaseException().Message);
+						Disconnect();
+						return;
+					}
 					DebugLog.Output("On Connected to {0}", _url);
 					onConnected?.Invoke();
 				});
