@@ -80,10 +80,9 @@ namespace Garlatix.BRARETECManagerPlus
             _editWindow.EditCompleted -= OnRegistered;
             _editWindow.Dispose();
             _editWindow = null;
+            // The register checks have already saved the login as the latest one.
             if (login != null)
             {
-                LoginDataManager.Instance.LatestLogin = login;
-                LoginDataManager.Instance.Save();
                 Load(login, null);
             }
         }
