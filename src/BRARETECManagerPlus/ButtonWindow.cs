@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace Garlatix.BRARETECManagerPlus
 {
     /// <summary>
-    /// ButtonWindow.xaml гБЃзЫЄдЇТдљЬзФ®гГ≠гВЄгГГгВѓ
+    /// ButtonWindow.xaml の相互作用ロジック
     /// </summary>
     public partial class ButtonWindow : OverlayWindow
     {

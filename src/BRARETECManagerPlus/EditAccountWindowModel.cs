@@ -318,7 +318,7 @@ namespace Garlatix.BRARETECManagerPlus
                 if (_model.UseRegister)
                 {
                     _window.ShowProgress();
-                    #region "жО•зґЪгГБгВІгГГгГБ"
+                    #region "接続チェック"
                     DebugLog.Output("Register :: Start Search");
                     // The continuations run off the UI thread, so every window call inside them
                     // goes through the dispatcher.
@@ -370,7 +370,7 @@ namespace Garlatix.BRARETECManagerPlus
 							});
                         });
                     });
-                    #endregion "жО•зґЪгГБгВІгГГгГБ"
+                    #endregion "接続チェック"
 
                     // False keeps the window open while the checks run.
                     return false;

@@ -1,7 +1,7 @@
 namespace Garlatix.BRARETECManagerPlus
 {
     /// <summary>
-    /// ProgressWindow.xaml гБЃзЫЄдЇТдљЬзФ®гГ≠гВЄгГГгВѓ
+    /// ProgressWindow.xaml の相互作用ロジック
     /// </summary>
     public partial class ProgressWindow : OverlayWindow
     {

@@ -1,7 +1,7 @@
 namespace Garlatix.BRARETECManagerPlus
 {
     /// <summary>
-    /// SplashWindow.xaml гБЃзЫЄдЇТдљЬзФ®гГ≠гВЄгГГгВѓ
+    /// SplashWindow.xaml の相互作用ロジック
     /// </summary>
     public partial class SplashWindow : OverlayWindow
     {
