@@ -18,7 +18,7 @@ namespace Garlatix
         static public List<string> GetBroadcastList()
         {
             // ローカルアドレス一覧からIPv4アドレスだけ取り出してブロードキャストアドレスを求める
-            List<string> l = new List<string>();
+            List<string> broadcastList = new List<string>();
             NetworkInterface[] networks = NetworkInterface.GetAllNetworkInterfaces();
             if ((networks == null) || (networks.Count() <= 0))
             {
@@ -45,8 +45,8 @@ namespace Garlatix
                                 {
                                     var ucaddr = ToUIntValue(ucaddress);
                                     UInt32 mask = ToUIntValue(submask);
-                                    var networkaddr = (ucaddr | (~mask)) & 0xffffffff;
-                                    l.Add(ToStringValue((uint)networkaddr));
+                                    var broadcastAddress = (ucaddr | (~mask)) & 0xffffffff;
+                                    broadcastList.Add(ToStringValue(broadcastAddress));
                                 }
                                  
                             }
@@ -76,7 +76,7 @@ namespace Garlatix
                 $"{(address >> 8) & 0x000000ff}." +
                 $"{(address) & 0x000000ff}";
             }
-            return l;
+            return broadcastList;
         }
     }
 }

@@ -23,23 +23,23 @@ namespace Garlatix.BRARETECManagerPlus
 
             if (customURL.StartsWith(URL_SCHEME))
             {
-                var tmp = customURL.Substring(URL_SCHEME.Length, customURL.Length - URL_SCHEME.Length);
+                var pathAndQuery = customURL.Substring(URL_SCHEME.Length, customURL.Length - URL_SCHEME.Length);
 
-                DebugLog.Output("tmp {0}", tmp);
+                DebugLog.Output("Path and query {0}", pathAndQuery);
 
-                var tmp2 = tmp.Split('?');
+                var parts = pathAndQuery.Split('?');
 
-                DebugLog.Output("Split count {0}", tmp2.Count());
+                DebugLog.Output("Split count {0}", parts.Count());
 
-                if (tmp2.Count() == 2)
+                if (parts.Count() == 2)
                 {
-                    DebugLog.Output("Split[0] = {0}", tmp2[0]);
+                    DebugLog.Output("Split[0] = {0}", parts[0]);
 
-                    if (string.Compare(tmp2[0], PATH_REGISTER) == 0)
+                    if (string.Compare(parts[0], PATH_REGISTER) == 0)
                     {
                         return UrlPath.Register;
                     }
-                    else if (string.Compare(tmp2[0], PATH_OPEN) == 0)
+                    else if (string.Compare(parts[0], PATH_OPEN) == 0)
                     {
                         return UrlPath.Open;
                     }
@@ -65,11 +65,11 @@ namespace Garlatix.BRARETECManagerPlus
 
                 foreach (var item in pairs)
                 {
-                    var tmp = item.Split('=');
+                    var keyAndValue = item.Split('=');
 
-                    if (tmp != null && tmp.Length == 2)
+                    if (keyAndValue != null && keyAndValue.Length == 2)
                     {
-                        parameter.Add(tmp[0], tmp[1]);
+                        parameter.Add(keyAndValue[0], keyAndValue[1]);
                     }
                 }
 

@@ -105,7 +105,7 @@ namespace Garlatix.BRARETECManagerPlus
 
         public override bool Equals(object obj)
         {
-            if ((object)obj == null || GetType() != obj.GetType())
+            if (obj == null || GetType() != obj.GetType())
             {
                 return false;
             }

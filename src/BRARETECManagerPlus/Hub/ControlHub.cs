@@ -39,12 +39,12 @@ namespace Garlatix.BRARETECManagerPlus.Hub
 
 		private System.IDisposable OnCompleteAllDeviceUpdateRequest(IHubProxy proxy)
 		{
-			System.Action onCompGetAction = () => {
+			System.Action onCompleteAction = () => {
 				System.Console.WriteLine("ControlHub OnCompleteAllDeviceUpdateRequest");
 				OnDevicesUpdated?.Invoke(this, new System.EventArgs());
 			};
 			
-			return proxy.On("OnCompleteAllDeviceUpdateRequest", onCompGetAction);
+			return proxy.On("OnCompleteAllDeviceUpdateRequest", onCompleteAction);
 		}
 
 		public void AllDeviceUpdate()
